@@ -45,7 +45,8 @@ public class AppTests
         using var phone = Started();
         phone.Process.StandardInput.WriteLine("back");
         Assert.True(phone.Process.WaitForExit(20000));
-        Assert.EndsWith("[notification] removed 10000", phone.Output);
+        phone.Process.WaitForExit();
+        Assert.Matches(@"\[notification\] removed 10000\s*$", phone.Output);
     }
 
     [Fact]
