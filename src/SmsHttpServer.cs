@@ -54,8 +54,9 @@ namespace SYDALIN.SMSOneClick.Mobile
                     context.Response.ContentType = "application/json";
                     context.Response.Close(JsonSerializer.SerializeToUtf8Bytes(Send(context.Request)), false);
                 }
-                catch (Exception) when (!opened.IsListening)
+                catch (Exception)
                 {
+                    // A client gone before its answer, or the listener closed, which ends the loop.
                 }
             }
         }
