@@ -31,9 +31,7 @@ namespace SYDALIN.SMSOneClick.Mobile
                 request.SetResult(grantResults.All(g => g == Permission.Granted) ? PermissionStatus.Granted : PermissionStatus.Denied);
         }
 
-        public override void EnsureDeclared()
-        {
-        }
+        public override void EnsureDeclared() { }
 
         public override bool ShouldShowRationale() => false;
 

@@ -78,9 +78,9 @@ namespace SYDALIN.SMSOneClick.Mobile
             ReadPhoneNumberPermission.OnRequestPermissionsResult(requestCode, permissions, grantResults);
             SmsAndPhonePermission.OnRequestPermissionsResult(requestCode, permissions, grantResults);
 
-            // If the user keeps denying, each result asks again, so the prompt repeats until every
-            // permission is granted or the system stops showing it.
-            if (requestCode == ReqPerms)
+            // A result that grants something asks again for the rest; one that grants nothing ends
+            // the prompts, as a permission denied for good is answered at once.
+            if (requestCode == ReqPerms && grantResults.Contains(Permission.Granted))
             {
                 // QUAN TRỌNG: RE-CHECK LẠI SAU KHI NGƯỜI DÙNG ĐỒNG Ý TỪNG PERM
                 EnsureStartupFlow();

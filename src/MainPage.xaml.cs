@@ -24,7 +24,7 @@ public partial class MainPage : ContentPage
         StartServer();
     }
 
-    private async void StartServer()
+    private async Task StartServer()
     {
         var status = await Permissions.RequestAsync<SmsAndPhonePermission>();
         if (status != PermissionStatus.Granted)
@@ -86,7 +86,7 @@ public partial class MainPage : ContentPage
             SmsRequests.Clear();
 
             // 3. Khởi động lại
-            StartServer();
+            await StartServer();
         }
         catch (Exception ex)
         {
@@ -115,6 +115,9 @@ public partial class MainPage : ContentPage
     protected override void OnAppearing()
     {
         base.OnAppearing();
+        // Restarts what OnDisappearing stopped.
+        server?.Start();
+        udpBroadcaster?.StartBroadcast(9876);
         ForegroundServiceHelper.StartForegroundService();
     }
 }

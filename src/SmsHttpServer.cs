@@ -28,7 +28,8 @@ namespace SYDALIN.SMSOneClick.Mobile
                     listener = opened;
                     new Thread(() => Serve(opened)) { IsBackground = true }.Start();
                 }
-                started.Add(this);
+                if (!started.Contains(this))
+                    started.Add(this);
             }
         }
 

@@ -14,6 +14,7 @@ namespace SYDALIN.SMSOneClick.Mobile
         /// <summary>Called on the main thread, where the loop runs; Stop cancels it.</summary>
         public void StartBroadcast(int port)
         {
+            cancellation?.Cancel();
             cancellation = new CancellationTokenSource();
             _ = Broadcast(port, cancellation.Token);
         }

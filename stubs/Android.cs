@@ -1,6 +1,5 @@
 // Stand-in for Android's API as the app calls it (Mono.Android, AndroidX.Core) and for the Resource
-// class that Android's build makes: real names and signatures, called members only, working on the
-// stand-in device in Host.cs. The notification icon has an id and no art.
+// class that Android's build makes, working on the device in Host.cs; the icon has an id and no art.
 using Android.App;
 using Android.Content;
 using Android.Content.PM;

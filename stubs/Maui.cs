@@ -46,7 +46,7 @@ namespace Microsoft.Maui
         class AndroidFontSizes : IFontNamedSizeService
         {
             public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) =>
-                size switch { NamedSize.Micro => 10, NamedSize.Body => 16, NamedSize.Medium => 17, NamedSize.Large => 22, _ => 14 };
+                size == NamedSize.Body ? 16 : 14;
         }
     }
 }

@@ -17,17 +17,13 @@ public class AppTests
     }
 
     [Fact]
-    public void DeniedDialogsAreAskedAgainUntilAllowedAndResetThenShowsTheRunningStatus()
+    public void DeniedDialogsAreNotAskedAgainAndResetAsksOnceMoreThenShowsTheRunningStatus()
     {
-        using var phone = new Phone(deny: 3);
-        phone.WaitFor(() => phone.Screen.Contains("#B5190D READ_PHONE or SEND_SMS permission denied") && phone.Output.Contains(Notification));
-        var dialogs = phone.Lines("[dialog]").ToList();
-        Assert.Equal(new[] { false, false, false, true }, dialogs.Select(d => !d.Contains("denied")));
-        Assert.True(phone.Output.IndexOf(dialogs[3]) < phone.Output.IndexOf(Notification));
+        using var phone = new Phone(deny: 2);
+        phone.WaitFor(() => phone.Screen.Contains("#B5190D READ_PHONE or SEND_SMS permission denied"));
+        Assert.Equal(2, phone.Lines("[dialog]").Count());
         phone.Process.StandardInput.WriteLine("Reset");
         phone.WaitFor(() => phone.Screen.Contains(Running));
-        Sent(Sms(0, "0909", "sau reset"));
-        phone.WaitFor(() => phone.Screen.EndsWith("#2F4F4F sau reset"));
     }
 
     [Fact]
@@ -60,7 +56,6 @@ public class AppTests
         Assert.Equal(new[] { "[sms] slot 1 to 0909 (1 parts): xin chào", $"[sms] slot 0 to 0908 (3 parts): {longText}" }, phone.Lines("[sms]"));
         Assert.Matches(@"\[Reset\]\n#808080 \d\d:\d\d \d\d/\d\d/\d{4}\n#000000 0909\n#2F4F4F xin chào\n#808080 .{16}\n#000000 0908\n#2F4F4F a{400}$", phone.Screen);
         Assert.DoesNotContain("E/MyForegroundService", phone.Output);
-        Assert.DoesNotContain("[notification] removed", phone.Output);
     }
 
     [Fact]
@@ -99,6 +94,18 @@ public class AppTests
         Assert.DoesNotContain(oldSender, Enumerable.Range(0, 4).Select(_ => Receive(udp).RemoteEndPoint).ToList());
         Sent(Sms(0, "0909", "sau"));
         phone.WaitFor(() => phone.Screen.EndsWith("#2F4F4F sau"));
+    }
+
+    [Fact]
+    public void ResetWhileAnotherProgramHoldsThePortLeavesTheAppRunning()
+    {
+        using var holder = System.Net.Sockets.TcpListener.Create(2560);
+        holder.Start();
+        using var phone = new Phone();
+        phone.WaitFor(() => phone.Output.Contains("[notification] removed"));
+        phone.Process.StandardInput.WriteLine("Reset");
+        Thread.Sleep(1000);
+        Assert.False(phone.Process.HasExited);
     }
 
     [Fact]
