@@ -44,7 +44,7 @@ namespace SYDALIN.SMSOneClick.Mobile
             SubscriptionManager.From(Application.Context)?.ActiveSubscriptionInfoList ?? new List<SubscriptionInfo>();
 
         /// <summary>The zero-based slot index of each active SIM.</summary>
-        public static List<int> GetSimCount() => GetActiveSims().Select(s => s.SimSlotIndex).ToList();
+        public static List<int> GetSimSlots() => GetActiveSims().Select(s => s.SimSlotIndex).ToList();
     }
 
     public static class DeviceInfoHelper
