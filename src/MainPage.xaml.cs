@@ -55,7 +55,7 @@ public partial class MainPage : ContentPage
         // Port 2560 is hard-coded here and in DeviceInfo.FullIP; keep them in step. SIM indexes
         // are zero-based, so index 0 shows as "SIM 1".
         lblStatus.Text = $"Server đang chạy ..., sẵn sàng nhận tin nhắn\nIP: {ip}:2560" +
-                         $"\nTên ĐT: {DeviceInfoHelper.GetDeviceName()}\nSIM: {string.Join(",", simSlots.Select(x => $"SIM {x + 1}").ToArray())}";
+                         $"\nTên ĐT: {DeviceInfoHelper.GetDeviceName()}\nSIM: {string.Join(",", simSlots.Select(x => $"SIM {x + 1}"))}";
     }
 
     private void SmsHttpServer_OnSmsReceived(SmsRequest sms)
