@@ -94,9 +94,9 @@ public partial class MainPage : ContentPage
         }
         finally
         {
-            if (sender is Button b_btn)
+            if (sender is Button button)
             {
-                b_btn.IsEnabled = true;
+                button.IsEnabled = true;
             }
             _isResetting = false;
         }
