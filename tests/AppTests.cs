@@ -2,7 +2,7 @@ using System.Text;
 using Xunit;
 using static Phone;
 
-/// <summary>A test a job, one at a time as the ports are shared.</summary>
+/// <summary>The app's jobs, one test at a time as the ports are shared.</summary>
 public class AppTests
 {
     [Fact]
